@@ -344,7 +344,7 @@ namespace EVRITOR.SimpleImageEditControl
                         Cursor = m_MagnifyCursor;
                         break;
                     default:
-                        throw new System.ArgumentException("Mode", "Invalid mode value");
+                        throw new System.ArgumentException("Invalid mode value", "Mode");
 
                 }
                 m_Mode = value;
