@@ -42,17 +42,6 @@ namespace IEeee.Tests
             set { Ui.Field<ToolStripComboBox>(m_Editor, "cmdZoom").SelectedIndex = value; }
         }
 
-        private static int CountPixels(Image image, Func<Color, bool> match)
-        {
-            int count = 0;
-            Bitmap bitmap = (Bitmap)image;
-            for (int x = 0; x < bitmap.Width; x++)
-                for (int y = 0; y < bitmap.Height; y++)
-                    if (match(bitmap.GetPixel(x, y)))
-                        count++;
-            return count;
-        }
-
         [Fact]
         public void DraggedRectangleMarksTheImageInRed()
         {
@@ -62,7 +51,7 @@ namespace IEeee.Tests
             Assert.True(m_Editor.HasImageChanged);
             using (Image modified = m_Editor.GetModifiedImage())
             {
-                Assert.True(CountPixels(modified, c => c.R == 255 && c.G == 0 && c.B == 0) > 100);
+                Assert.True(Ui.CountPixels(modified, c => c.R == 255 && c.G == 0 && c.B == 0) > 100);
             }
         }
 
@@ -96,7 +85,7 @@ namespace IEeee.Tests
             Assert.True(m_Editor.HasImageChanged);
             using (Image modified = m_Editor.GetModifiedImage())
             {
-                Assert.True(CountPixels(modified, c => c.R > 240 && c.G > 240 && c.B < 220) > 100);
+                Assert.True(Ui.CountPixels(modified, c => c.R > 240 && c.G > 240 && c.B < 220) > 100);
             }
         }
 

@@ -47,6 +47,17 @@ namespace IEeee.Tests
             Drag(control, button, at);
         }
 
+        public static int CountPixels(Image image, Func<Color, bool> match)
+        {
+            int count = 0;
+            Bitmap bitmap = (Bitmap)image;
+            for (int x = 0; x < bitmap.Width; x++)
+                for (int y = 0; y < bitmap.Height; y++)
+                    if (match(bitmap.GetPixel(x, y)))
+                        count++;
+            return count;
+        }
+
         /// <summary>Pumps messages until the condition holds; fails after ten seconds.</summary>
         public static void WaitFor(Func<bool> condition)
         {
@@ -59,7 +70,7 @@ namespace IEeee.Tests
             }
         }
 
-        /// <summary>Runs answer on the first form of type T that opens, from within its modal loop.</summary>
+        /// <summary>Runs answer on the first modal dialog of type T that opens, from within its modal loop.</summary>
         public static void WhenShown<T>(Action<T> answer) where T : Form
         {
             Timer timer = new Timer();
@@ -68,7 +79,7 @@ namespace IEeee.Tests
             {
                 foreach (Form form in Application.OpenForms)
                 {
-                    if (form is T && form.Visible)
+                    if (form is T && form.Modal)
                     {
                         timer.Dispose();
                         answer((T)form);
