@@ -199,13 +199,12 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         }
     }
 
-    /// <summary>A new work item of a type; Save writes it under its project.</summary>
+    /// <summary>A new work item of a type; Save writes it under its project with the next free id.</summary>
     public class WorkItem
     {
         private readonly WorkItemType m_Type;
         private readonly FieldCollection m_Fields = new FieldCollection();
         private readonly AttachmentCollection m_Attachments = new AttachmentCollection();
-        private int m_Id;
 
         public WorkItem(WorkItemType type)
         {
@@ -214,12 +213,6 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             {
                 m_Fields.Add(new Field(definition));
             }
-        }
-
-        /// <summary>0 until saved, then the next free id in the project.</summary>
-        public int Id
-        {
-            get { return m_Id; }
         }
 
         public WorkItemType Type
@@ -248,20 +241,20 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             string folder = Path.Combine(m_Type.Project.Folder, "WorkItems");
             Directory.CreateDirectory(folder);
             int id;
-            m_Id = 1 + Directory.GetFiles(folder, "*.xml")
+            int newId = 1 + Directory.GetFiles(folder, "*.xml")
                 .Select(f => int.TryParse(Path.GetFileNameWithoutExtension(f), out id) ? id : 0)
                 .DefaultIfEmpty(0).Max();
-            string attachmentFolder = Path.Combine(folder, m_Id.ToString());
+            string attachmentFolder = Path.Combine(folder, newId.ToString());
             Directory.CreateDirectory(attachmentFolder);
             foreach (Attachment attachment in m_Attachments)
             {
                 File.Copy(attachment.Path, Path.Combine(attachmentFolder, attachment.Name));
             }
-            new XElement("WorkItem", new XAttribute("id", m_Id), new XAttribute("type", m_Type.Name),
+            new XElement("WorkItem", new XAttribute("id", newId), new XAttribute("type", m_Type.Name),
                 m_Fields.Where(f => f.Value != null).Select(f => new XElement("Field",
                     new XAttribute("name", f.Name), new XAttribute("refname", f.FieldDefinition.ReferenceName), f.Value)),
                 m_Attachments.Select(a => new XElement("Attachment", new XAttribute("name", a.Name), new XAttribute("comment", a.Comment))))
-                .Save(Path.Combine(folder, m_Id + ".xml"));
+                .Save(Path.Combine(folder, newId + ".xml"));
         }
     }
 
