@@ -3,8 +3,10 @@ using System.Collections;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using EVRITOR;
+using Microsoft.TeamFoundation.Client;
 using Xunit;
 
 namespace IEeee.Tests
@@ -47,6 +49,28 @@ namespace IEeee.Tests
             Assert.StartsWith("Unable to connect: ", Control<Label>("lblServerDetails").Text);
             Assert.Contains("missing", Control<Label>("lblServerDetails").Text);
             Assert.False(Control<Button>("cmdOk").Enabled);
+        }
+
+        [Fact]
+        public void CancellingTheFirstServerDialogLeavesChangeToTryAgain()
+        {
+            IEeeeConfig.Instance.ServerName = null;
+            Ui.WhenShown<ServerConfigForm>(form => Ui.Field<Button>(form, "cmdCancel").PerformClick());
+            ShowAndConnect();
+
+            Assert.StartsWith("Unable to connect: ", Control<Label>("lblServerDetails").Text);
+            Assert.False(Control<Button>("cmdOk").Enabled);
+        }
+
+        [Fact]
+        public void ConnectionEndingAfterTheDialogClosedIsIgnored()
+        {
+            IAsyncResult connection = IEeeeConfig.Instance.BeginConnectToSelectedTFS(new UICredentialsProvider(), null);
+            connection.AsyncWaitHandle.WaitOne();
+            m_Form.Dispose();
+            // The callback, called here because the test host ignores what a worker thread throws.
+            typeof(BugDescription).GetMethod("ConnectToTFSCallback", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(m_Form, new object[] { connection });
         }
 
         [Fact]

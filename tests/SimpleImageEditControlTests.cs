@@ -70,10 +70,26 @@ namespace IEeee.Tests
 
             Ui.Click(m_Surface, MouseButtons.Left, new Point(50, 50));
             Assert.False(m_Editor.HasImageChanged);
+            // In a scrolled view too.
+            ZoomListIndex = 2;
+            Ui.Click(m_Surface, MouseButtons.Left, new Point(50, 50));
+            Assert.False(m_Editor.HasImageChanged);
             using (Image modified = m_Editor.GetModifiedImage())
             {
                 Assert.Equal(new Size(400, 200), modified.Size);
             }
+        }
+
+        [Fact]
+        public void ImageIsFittedToTheControlWhateverItsResolution()
+        {
+            Bitmap scan = new Bitmap(400, 200);
+            scan.SetResolution(300, 300);
+            m_Editor.Image = scan;
+            m_Surface.Refresh();
+
+            Size client = m_Surface.ClientSize;
+            Assert.Equal(Math.Min(client.Width / 400f, client.Height / 200f), m_Surface.ScallingFactor);
         }
 
         [Fact]
@@ -135,6 +151,14 @@ namespace IEeee.Tests
             ArgumentException refused = Assert.Throws<ArgumentException>(() => m_Editor.Mode = SimpleImageEditSurface.Mode.BoxHighlighter);
             Assert.Equal("Mode", refused.ParamName);
             Assert.Equal(SimpleImageEditSurface.Mode.Cropping, m_Editor.Mode);
+        }
+
+        [Fact]
+        public void DragBeforeAnyImageMarksNothing()
+        {
+            m_Editor.Image = null;
+            Ui.Drag(m_Surface, MouseButtons.Left, new Point(20, 20), new Point(60, 40));
+            Assert.False(m_Editor.HasImageChanged);
         }
     }
 }

@@ -616,6 +616,12 @@ namespace IEeee
             }
             catch (Exception ex)
             {
+                // The dialog was closed while connecting: no window is left to report to.
+                if (!IsHandleCreated)
+                {
+                    return;
+                }
+
                 // Invoke blocks, so the error box is dismissed before the label and buttons are
                 // reset.
                 this.Invoke(new IEeeeException.DisplayErrorInvoker(IEeeeException.DisplayError), new object[] { this, ex });
@@ -702,6 +708,11 @@ namespace IEeee
                 // A missing server configuration goes straight to the server dialog instead of
                 // trying to connect.
                 cmdChange_Click(sender, e);
+                // Cancelling that dialog connects nothing; the Change button lets the user try again.
+                if (!IEeeeConfig.Instance.IsConnectedToSelectedTFS)
+                {
+                    UnsuccessfulConnection("No server selected");
+                }
             }
             else
             {

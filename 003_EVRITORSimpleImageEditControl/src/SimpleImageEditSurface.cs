@@ -70,8 +70,7 @@ namespace EVRITOR.SimpleImageEditControl
         private Size m_ScrolledOffset;
 
         /// <summary>
-        /// Set when the image or size changes. OnPaint then recomputes m_ScallingFactor there,
-        /// because the fit uses the target Graphics' DPI.
+        /// Set when the image or size changes. OnPaint then recomputes m_ScallingFactor.
         /// </summary>
         private bool m_InvalidScale;
 
@@ -146,6 +145,9 @@ namespace EVRITOR.SimpleImageEditControl
         protected override void OnMouseDown(MouseEventArgs e)
         {
             base.OnMouseDown(e);
+            // Nothing can be drawn, cropped or scrolled before an image is set.
+            if (m_Image == null)
+                return;
             // Capture keeps the moves and the release coming here when the drag leaves the
             // control.
             Capture = true;
@@ -178,6 +180,9 @@ namespace EVRITOR.SimpleImageEditControl
                 else if (CurrentMode == Mode.Cropping)
                 {
                     m_Crop = ScreenToImage(m_TempDrawingRect);
+                    // A plain click drags nothing, and no bitmap can be cut to a zero size.
+                    if (m_Crop.Width == 0 || m_Crop.Height == 0)
+                        m_Crop = Rectangle.Empty;
                 }
                 else if (CurrentMode == Mode.FreeHandHighlighter)
                 {
@@ -485,7 +490,10 @@ namespace EVRITOR.SimpleImageEditControl
             grfx.DrawImageUnscaledAndClipped(m_Image, new Rectangle(0, 0, m_Image.Width, m_Image.Height));
             foreach (DrawnRectangle r in m_DrawnRectangles)
             {
-                grfx.DrawRectangle(new Pen(r.Color), r.Coordinates);
+                using (var pen = new Pen(r.Color))
+                {
+                    grfx.DrawRectangle(pen, r.Coordinates);
+                }
             }
             foreach (var pts in m_Highlights)
             {
@@ -501,10 +509,10 @@ namespace EVRITOR.SimpleImageEditControl
                 if (m_InvalidScale)
                 {
                     var actualSize = m_Image.Size;
-                    // Converts the pixel size to display pixels via DPI. E.g. a 1000-pixel width
-                    // at 96 dpi on a 96 dpi screen stays 1000.
-                    int controlWidth = (int)(((float)actualSize.Width / m_Image.HorizontalResolution) * e.Graphics.DpiX);
-                    int controlHeight = (int)(((float)actualSize.Height / m_Image.VerticalResolution) * e.Graphics.DpiY);
+                    // The image is drawn one unit per pixel whatever its DPI, so the fit uses the
+                    // pixel size.
+                    int controlWidth = actualSize.Width;
+                    int controlHeight = actualSize.Height;
                     //Just use the smartest scale
                     float widthrelativeScale = (float)ClientRectangle.Width / controlWidth;
                     float heightrelativeScale = (float)ClientRectangle.Height / controlHeight;
@@ -528,6 +536,7 @@ namespace EVRITOR.SimpleImageEditControl
                     var croppedOutRegion = new Region(new Rectangle(0, 0, m_Image.Width, m_Image.Height));
                     croppedOutRegion.Exclude(m_Crop);
                     e.Graphics.FillRegion(m_CroppedOutBrush, croppedOutRegion);
+                    croppedOutRegion.Dispose();
                     e.Graphics.DrawRectangle(m_CroppedBorderPen, m_Crop);
                 }
                 if (m_TempHighlightPoints != null && (m_TempHighlightPoints.Count > 1))
@@ -538,9 +547,10 @@ namespace EVRITOR.SimpleImageEditControl
                     e.Graphics.ResetTransform();
                     float inverseScale = 1 / ScallingFactor;
                     inverseScale /= ZoomFactor;
-                    e.Graphics.DrawLines(
-                        new Pen(m_HighlighterColor, HIGHLIGHTERPEN_SIZE / inverseScale),
-                        m_TempHighlightPoints.ToArray());
+                    using (var pen = new Pen(m_HighlighterColor, HIGHLIGHTERPEN_SIZE / inverseScale))
+                    {
+                        e.Graphics.DrawLines(pen, m_TempHighlightPoints.ToArray());
+                    }
                 }
                 // The preview rectangle is in screen coordinates too; it is converted only on
                 // release.
@@ -584,6 +594,14 @@ namespace EVRITOR.SimpleImageEditControl
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                // m_CroppedBorderPen is a shared system pen, so it is not disposed here.
+                m_HighlighterPen.Dispose();
+                m_CroppedOutBrush.Dispose();
+                m_CropCursor.Dispose();
+                m_MagnifyCursor.Dispose();
             }
             base.Dispose(disposing);
         }
