@@ -16,8 +16,6 @@ namespace IEeee.Tests
         public SimpleImageEditControlTests()
         {
             Bitmap image = new Bitmap(400, 200);
-            // As a screenshot read from a file has; Mono leaves a new bitmap's resolution 0.
-            image.SetResolution(96, 96);
             using (Graphics g = Graphics.FromImage(image))
             {
                 g.Clear(Color.White);
