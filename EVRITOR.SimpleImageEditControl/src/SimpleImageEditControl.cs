@@ -79,27 +79,27 @@ namespace EVRITOR.SimpleImageEditControl
             }
         }
 
-        private void toolStripButton5_Click(object sender, EventArgs e)
+        private void cmdMagnify_Click(object sender, EventArgs e)
         {
             Mode = SimpleImageEditSurface.Mode.Magnify;
         }
 
-        private void toolStripButton4_Click(object sender, EventArgs e)
+        private void cmdCrop_Click(object sender, EventArgs e)
         {
             Mode = SimpleImageEditSurface.Mode.Cropping;
         }
 
-        private void toolStripButton3_Click(object sender, EventArgs e)
+        private void cmdHighlighter_Click(object sender, EventArgs e)
         {
             Mode = SimpleImageEditSurface.Mode.FreeHandHighlighter;
         }
 
-        private void toolStripButton6_Click(object sender, EventArgs e)
+        private void cmdHand_Click(object sender, EventArgs e)
         {
             Mode = SimpleImageEditSurface.Mode.Scrolling;
         }
 
-        private void toolStripButton7_Click(object sender, EventArgs e)
+        private void cmdDrawRectangle_Click(object sender, EventArgs e)
         {
             Mode = SimpleImageEditSurface.Mode.DrawingRectangles;
         }
@@ -168,7 +168,7 @@ namespace EVRITOR.SimpleImageEditControl
             this.cmdDrawRectangle.Name = "cmdDrawRectangle";
             this.cmdDrawRectangle.Size = new System.Drawing.Size(23, 22);
             this.cmdDrawRectangle.Text = "Draw Rectangles";
-            this.cmdDrawRectangle.Click += new System.EventHandler(this.toolStripButton7_Click);
+            this.cmdDrawRectangle.Click += new System.EventHandler(this.cmdDrawRectangle_Click);
             // 
             // cmdHighlighter
             // 
@@ -179,7 +179,7 @@ namespace EVRITOR.SimpleImageEditControl
             this.cmdHighlighter.Name = "cmdHighlighter";
             this.cmdHighlighter.Size = new System.Drawing.Size(23, 22);
             this.cmdHighlighter.Text = "Freehand Highlighter";
-            this.cmdHighlighter.Click += new System.EventHandler(this.toolStripButton3_Click);
+            this.cmdHighlighter.Click += new System.EventHandler(this.cmdHighlighter_Click);
             // 
             // toolStripSeparator1
             // 
@@ -195,7 +195,7 @@ namespace EVRITOR.SimpleImageEditControl
             this.cmdCrop.Name = "cmdCrop";
             this.cmdCrop.Size = new System.Drawing.Size(23, 22);
             this.cmdCrop.Text = "Crop Image";
-            this.cmdCrop.Click += new System.EventHandler(this.toolStripButton4_Click);
+            this.cmdCrop.Click += new System.EventHandler(this.cmdCrop_Click);
             // 
             // toolStripSeparator2
             // 
@@ -212,7 +212,7 @@ namespace EVRITOR.SimpleImageEditControl
             this.cmdMagnify.Size = new System.Drawing.Size(23, 22);
             this.cmdMagnify.Text = "Magnifier";
             this.cmdMagnify.ToolTipText = "Magnifier (Left click Zoom In, Right click Zoom Out)";
-            this.cmdMagnify.Click += new System.EventHandler(this.toolStripButton5_Click);
+            this.cmdMagnify.Click += new System.EventHandler(this.cmdMagnify_Click);
             // 
             // cmdHand
             // 
@@ -223,7 +223,7 @@ namespace EVRITOR.SimpleImageEditControl
             this.cmdHand.Name = "cmdHand";
             this.cmdHand.Size = new System.Drawing.Size(23, 22);
             this.cmdHand.Text = "Scrolling tool";
-            this.cmdHand.Click += new System.EventHandler(this.toolStripButton6_Click);
+            this.cmdHand.Click += new System.EventHandler(this.cmdHand_Click);
             // 
             // cmdZoom
             // 
