@@ -24,7 +24,7 @@ namespace IEeee
         private Label label2;
         private TextBox txtDescription;
         private GroupBox groupBox1;
-        private CheckBox chkDescription;
+        private CheckBox chkBrowserDetails;
         private CheckBox chkStyleSheets;
         private CheckBox chkScriptFiles;
         private CheckBox chkSourceFile;
@@ -107,7 +107,7 @@ namespace IEeee
             cmbWorkItemFieldName = new ComboBox();
             cmdEditImage = new Button();
             chkFrames = new CheckBox();
-            chkDescription = new CheckBox();
+            chkBrowserDetails = new CheckBox();
             chkStyleSheets = new CheckBox();
             chkScriptFiles = new CheckBox();
             chkSourceFile = new CheckBox();
@@ -166,7 +166,7 @@ namespace IEeee
             groupBox1.Controls.Add(cmbWorkItemFieldName);
             groupBox1.Controls.Add(cmdEditImage);
             groupBox1.Controls.Add(chkFrames);
-            groupBox1.Controls.Add(chkDescription);
+            groupBox1.Controls.Add(chkBrowserDetails);
             groupBox1.Controls.Add(chkStyleSheets);
             groupBox1.Controls.Add(chkScriptFiles);
             groupBox1.Controls.Add(chkSourceFile);
@@ -241,18 +241,18 @@ namespace IEeee
             chkFrames.Text = "Source for any Frames or IFrames";
             chkFrames.UseVisualStyleBackColor = true;
             // 
-            // chkDescription
+            // chkBrowserDetails
             // 
-            chkDescription.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-            chkDescription.AutoSize = true;
-            chkDescription.Checked = true;
-            chkDescription.CheckState = CheckState.Checked;
-            chkDescription.Location = new Point(276, 67);
-            chkDescription.Name = "chkDescription";
-            chkDescription.Size = new Size(105, 17);
-            chkDescription.TabIndex = 5;
-            chkDescription.Text = "Browsers details ";
-            chkDescription.UseVisualStyleBackColor = true;
+            chkBrowserDetails.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+            chkBrowserDetails.AutoSize = true;
+            chkBrowserDetails.Checked = true;
+            chkBrowserDetails.CheckState = CheckState.Checked;
+            chkBrowserDetails.Location = new Point(276, 67);
+            chkBrowserDetails.Name = "chkBrowserDetails";
+            chkBrowserDetails.Size = new Size(105, 17);
+            chkBrowserDetails.TabIndex = 5;
+            chkBrowserDetails.Text = "Browsers details ";
+            chkBrowserDetails.UseVisualStyleBackColor = true;
             // 
             // chkStyleSheets
             // 
@@ -421,7 +421,7 @@ namespace IEeee
         {
             // GroupBox is visually wider than its contents, so nudge the checkboxes to be lined up better
             chkScriptFiles.Left = chkStyleSheets.Left;
-            chkDescription.Left = chkStyleSheets.Left;
+            chkBrowserDetails.Left = chkStyleSheets.Left;
 
             // Saved choices replace the designer defaults, where every box is checked. They are
             // written back only when the dialog closes with OK.
@@ -429,7 +429,7 @@ namespace IEeee
             chkSourceFile.Checked = IEeeeConfig.Instance.IncludeSourceHtml;
             chkScriptFiles.Checked = IEeeeConfig.Instance.IncludeScriptFiles;
             chkStyleSheets.Checked = IEeeeConfig.Instance.IncludeStyleSheets;
-            chkDescription.Checked = IEeeeConfig.Instance.IncludeBrowserDetails;
+            chkBrowserDetails.Checked = IEeeeConfig.Instance.IncludeBrowserDetails;
             chkFrames.Checked = IEeeeConfig.Instance.IncludeFramesAndIFrames;
             chkFieldDefaultValues.Checked = IEeeeConfig.Instance.ApplyDefaultValues;
         }
@@ -500,7 +500,7 @@ namespace IEeee
         {
             get
             {
-                return this.chkDescription.Checked;
+                return this.chkBrowserDetails.Checked;
             }
         }
 
@@ -734,7 +734,7 @@ namespace IEeee
                 IEeeeConfig.Instance.IncludeSourceHtml = chkSourceFile.Checked;
                 IEeeeConfig.Instance.IncludeScriptFiles = chkScriptFiles.Checked;
                 IEeeeConfig.Instance.IncludeStyleSheets = chkStyleSheets.Checked;
-                IEeeeConfig.Instance.IncludeBrowserDetails = chkDescription.Checked;
+                IEeeeConfig.Instance.IncludeBrowserDetails = chkBrowserDetails.Checked;
                 IEeeeConfig.Instance.IncludeFramesAndIFrames = chkFrames.Checked;
                 IEeeeConfig.Instance.ApplyDefaultValues = chkFieldDefaultValues.Checked;
                 // OK is only enabled by SuccessfulConnection, which also selects an item, so the
