@@ -87,7 +87,7 @@ namespace IEeee.Tests
             m_Surface.Refresh();
 
             Size client = m_Surface.ClientSize;
-            Assert.Equal(Math.Min(client.Width / 400f, client.Height / 200f), m_Surface.ScallingFactor);
+            Assert.Equal(Math.Min(client.Width / 400f, client.Height / 200f), m_Surface.ScalingFactor);
         }
 
         [Fact]

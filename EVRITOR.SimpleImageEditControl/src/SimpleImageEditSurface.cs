@@ -54,7 +54,7 @@ namespace EVRITOR.SimpleImageEditControl
         /// Fit-to-control scale from image pixels to screen pixels, before zoom. It is written only
         /// in OnPaint and stays 0 until the first paint with an image.
         /// </summary>
-        private float m_ScallingFactor;
+        private float m_ScalingFactor;
 
         private Mode m_Mode;
 
@@ -70,7 +70,7 @@ namespace EVRITOR.SimpleImageEditControl
         private Size m_ScrolledOffset;
 
         /// <summary>
-        /// Set when the image or size changes. OnPaint then recomputes m_ScallingFactor.
+        /// Set when the image or size changes. OnPaint then recomputes m_ScalingFactor.
         /// </summary>
         private bool m_InvalidScale;
 
@@ -206,13 +206,13 @@ namespace EVRITOR.SimpleImageEditControl
         }
 
         /// <summary>
-        /// Inverse of the OnPaint transform: image = (screen - offset) / (ScallingFactor *
+        /// Inverse of the OnPaint transform: image = (screen - offset) / (ScalingFactor *
         /// ZoomFactor), truncated. E.g. scale 0.5 at zoom 4 with offset -100 maps screen x 300 to
         /// image x 200.
         /// </summary>
         private Rectangle ScreenToImage(Rectangle screen)
         {
-            var inverseScale = 1 / ScallingFactor;
+            var inverseScale = 1 / ScalingFactor;
             inverseScale /= ZoomFactor;
             return new Rectangle(
                   (int)((screen.X - m_ScrolledOffset.Width) * inverseScale),
@@ -226,7 +226,7 @@ namespace EVRITOR.SimpleImageEditControl
         /// </summary>
         private Point[] ScreenToImage(Point[] screen)
         {
-            var inverseScale = 1 / ScallingFactor;
+            var inverseScale = 1 / ScalingFactor;
             inverseScale /= ZoomFactor;
             for (int i = 0; i < screen.Length; i++)
             {
@@ -244,7 +244,7 @@ namespace EVRITOR.SimpleImageEditControl
         {
             get
             {
-                var inverseScale = 1 / ScallingFactor;
+                var inverseScale = 1 / ScalingFactor;
                 inverseScale /= ZoomFactor;
 
                 return new Size((int)(m_Image.Width / inverseScale),
@@ -380,9 +380,9 @@ namespace EVRITOR.SimpleImageEditControl
             }
         }
 
-        public float ScallingFactor
+        public float ScalingFactor
         {
-            get { return m_ScallingFactor; }
+            get { return m_ScalingFactor; }
         }
 
         public int ZoomFactor
@@ -453,7 +453,7 @@ namespace EVRITOR.SimpleImageEditControl
             set
             {
                 m_Image = value;
-                // ScallingFactor keeps its old value until the next paint recomputes it.
+                // ScalingFactor keeps its old value until the next paint recomputes it.
                 RecalculateScale();
                 Invalidate();
             }
@@ -518,12 +518,12 @@ namespace EVRITOR.SimpleImageEditControl
                     float heightrelativeScale = (float)ClientRectangle.Height / controlHeight;
                     // The smaller ratio fits the whole image. E.g. 1000x500 in a 500x400 client
                     // gives min(0.5, 0.8) = 0.5.
-                    m_ScallingFactor = Math.Min(widthrelativeScale, heightrelativeScale);
+                    m_ScalingFactor = Math.Min(widthrelativeScale, heightrelativeScale);
                     m_InvalidScale = false;
                 }
 
                 //Scale control
-                var scale = ScallingFactor * ZoomFactor;
+                var scale = ScalingFactor * ZoomFactor;
                 // With translate set before scale, the offset stays in screen pixels, matching
                 // ScreenToImage.
                 e.Graphics.TranslateTransform(m_ScrolledOffset.Width, m_ScrolledOffset.Height);
@@ -545,7 +545,7 @@ namespace EVRITOR.SimpleImageEditControl
                     // the pen is widened by the scale to match the final 15-pixel stroke. At scale
                     // 2 it is 30 wide.
                     e.Graphics.ResetTransform();
-                    float inverseScale = 1 / ScallingFactor;
+                    float inverseScale = 1 / ScalingFactor;
                     inverseScale /= ZoomFactor;
                     using (var pen = new Pen(m_HighlighterColor, HIGHLIGHTERPEN_SIZE / inverseScale))
                     {

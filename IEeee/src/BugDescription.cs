@@ -464,7 +464,7 @@ namespace IEeee
         /// The caller reads these after the dialog closes; they report the check boxes, not the
         /// saved configuration.
         /// </summary>
-        public bool InculdeScreenShot
+        public bool IncludeScreenShot
         {
             get
             {
@@ -472,7 +472,7 @@ namespace IEeee
             }
         }
 
-        public bool InculdeMainSourceFile
+        public bool IncludeMainSourceFile
         {
             get
             {
@@ -480,7 +480,7 @@ namespace IEeee
             }
         }
 
-        public bool InculdeScriptFiles
+        public bool IncludeScriptFiles
         {
             get
             {
@@ -488,7 +488,7 @@ namespace IEeee
             }
         }
 
-        public bool InculdeStyleSheets
+        public bool IncludeStyleSheets
         {
             get
             {
@@ -496,7 +496,7 @@ namespace IEeee
             }
         }
 
-        public bool InculdeBrowserDetails
+        public bool IncludeBrowserDetails
         {
             get
             {
@@ -504,7 +504,7 @@ namespace IEeee
             }
         }
 
-        public bool InculdeFrames
+        public bool IncludeFrames
         {
             get
             {
@@ -661,7 +661,7 @@ namespace IEeee
             cmbWorkItemFieldName.Items.Clear();
             foreach (FieldDefinition fieldDefinition in IEeeeConfig.Instance.SelectedWorkItemType.FieldDefinitions)
             {
-                if (IEeeeButton.IsFieldSutableToStoreDescription(fieldDefinition))
+                if (IEeeeButton.IsFieldSuitableToStoreDescription(fieldDefinition))
                 {
                     cmbWorkItemFieldName.Items.Add(fieldDefinition.Name);
                 }
@@ -795,7 +795,7 @@ namespace IEeee
                     {
                         DialogResult result = form.ShowDialog(this);
                         // A changed image is kept only when the editor closed with OK.
-                        if (((result == DialogResult.OK) && form.HasImagedChanged) == true)
+                        if (((result == DialogResult.OK) && form.HasImageChanged) == true)
                         {
                             // The modified image must outlive the ImageModifier and the source
                             // image, which are both disposed first; the finally block disposes it.

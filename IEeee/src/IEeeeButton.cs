@@ -28,7 +28,7 @@ namespace IEeee
         /// <summary>
         /// Fields of these types hold long text, so the description can be stored in them
         /// </summary>
-        public static bool IsFieldSutableToStoreDescription(FieldDefinition fieldDefinition)
+        public static bool IsFieldSuitableToStoreDescription(FieldDefinition fieldDefinition)
         {
             return fieldDefinition.FieldType == FieldType.PlainText
                 || fieldDefinition.FieldType == FieldType.Html
@@ -113,22 +113,22 @@ namespace IEeee
                     }
                     workItem.Title = form.BugTitle;
                     string description = form.BugDetails;
-                    if (form.InculdeBrowserDetails)
+                    if (form.IncludeBrowserDetails)
                     {
                         description += string.Format("\r\n\r\nURL: {0}\r\nUser agent: {1}", document.url, document.parentWindow.navigator.userAgent);
                     }
                     workItem.Fields[form.WorkItemFieldName].Value = description;
 
                     Uri page = new Uri(document.url);
-                    if (form.InculdeScreenShot)
+                    if (form.IncludeScreenShot)
                     {
                         workItem.Attachments.Add(new Attachment(screenshotFileName, "Screenshot"));
                     }
-                    if (form.InculdeMainSourceFile)
+                    if (form.IncludeMainSourceFile)
                     {
                         AttachDownload(workItem, folder, page, "Page source");
                     }
-                    if (form.InculdeScriptFiles)
+                    if (form.IncludeScriptFiles)
                     {
                         foreach (IHTMLScriptElement script in document.scripts)
                         {
@@ -138,7 +138,7 @@ namespace IEeee
                             }
                         }
                     }
-                    if (form.InculdeStyleSheets)
+                    if (form.IncludeStyleSheets)
                     {
                         foreach (IHTMLStyleSheet styleSheet in document.styleSheets)
                         {
@@ -148,7 +148,7 @@ namespace IEeee
                             }
                         }
                     }
-                    if (form.InculdeFrames)
+                    if (form.IncludeFrames)
                     {
                         for (int i = 0; i < document.frames.length; i++)
                         {

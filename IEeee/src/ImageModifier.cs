@@ -21,7 +21,7 @@ namespace IEeee
         }
 
         /// <summary>True once anything is drawn on the image or it is cropped</summary>
-        public bool HasImagedChanged
+        public bool HasImageChanged
         {
             get
             {
