@@ -668,10 +668,10 @@ namespace IEeee
             }
 
             // Choose the Description field, or if it is not listed choose the first value in the combo box
-            int settings = cmbWorkItemFieldName.Items.IndexOf(IEeeeConfig.Instance.SelectedWorkItemType.FieldDefinitions[CoreField.Description].Name);
+            int descriptionIndex = cmbWorkItemFieldName.Items.IndexOf(IEeeeConfig.Instance.SelectedWorkItemType.FieldDefinitions[CoreField.Description].Name);
             // IndexOf returns -1 when the Description field was not listed as suitable, so
             // Math.Max turns that into 0 and the first entry is chosen.
-            cmbWorkItemFieldName.SelectedIndex = Math.Max(settings, 0);
+            cmbWorkItemFieldName.SelectedIndex = Math.Max(descriptionIndex, 0);
 
             // enable and highlight controls
             cmbWorkItemFieldName.Enabled = true;
