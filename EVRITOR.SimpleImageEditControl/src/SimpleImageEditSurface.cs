@@ -399,7 +399,7 @@ namespace EVRITOR.SimpleImageEditControl
                     throw new System.ArgumentOutOfRangeException("ZoomFactor");
                 if (value != m_ZoomFactor)
                 {
-                    float ratio = (float)value / (float)m_ZoomFactor;
+                    float ratio = (float)value / m_ZoomFactor;
                     m_ZoomFactor = value;
                     if (m_Image != null)
                     {
@@ -511,11 +511,9 @@ namespace EVRITOR.SimpleImageEditControl
                     var actualSize = m_Image.Size;
                     // The image is drawn one unit per pixel whatever its DPI, so the fit uses the
                     // pixel size.
-                    int controlWidth = actualSize.Width;
-                    int controlHeight = actualSize.Height;
                     //Just use the smartest scale
-                    float widthrelativeScale = (float)ClientRectangle.Width / controlWidth;
-                    float heightrelativeScale = (float)ClientRectangle.Height / controlHeight;
+                    float widthrelativeScale = (float)ClientRectangle.Width / actualSize.Width;
+                    float heightrelativeScale = (float)ClientRectangle.Height / actualSize.Height;
                     // The smaller ratio fits the whole image. E.g. 1000x500 in a 500x400 client
                     // gives min(0.5, 0.8) = 0.5.
                     m_ScalingFactor = Math.Min(widthrelativeScale, heightrelativeScale);

@@ -795,7 +795,7 @@ namespace IEeee
                     {
                         DialogResult result = form.ShowDialog(this);
                         // A changed image is kept only when the editor closed with OK.
-                        if (((result == DialogResult.OK) && form.HasImageChanged) == true)
+                        if (result == DialogResult.OK && form.HasImageChanged)
                         {
                             // The modified image must outlive the ImageModifier and the source
                             // image, which are both disposed first; the finally block disposes it.
